@@ -27,7 +27,7 @@ namespace DWC_Install_Helper
             {
                 // Download the new version of the file
                 Directory.CreateDirectory(installerFolderPath);
-                if (DownloadInstaller(InstallerUrl, installerFilePath))
+                if (DownloadInstaller(args.Length > 0 ? args[0] : InstallerUrl, installerFilePath))
                 {
                     RunInstaller(installerFilePath);
                 }
