@@ -25,6 +25,12 @@ namespace DWC_Install_Helper
 
             try
             {
+                if (IsAppInstalled(AppName))
+                {
+                    Console.WriteLine(AppName + " is already installed.");
+                    return;
+                }
+
                 // Download the new version of the file
                 Directory.CreateDirectory(installerFolderPath);
                 if (DownloadInstaller(args.Length > 0 ? args[0] : InstallerUrl, installerFilePath))
