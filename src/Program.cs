@@ -17,6 +17,8 @@ namespace DWC_Install_Helper
         const string InstallerFileName = "DisplayWidgetCenterDownloader.exe";
         // Name of the uniquely named folder where the installer file will be downloaded
         const string InstallerFolderName = "DisplayWidgetCenterInstaller";
+        // Name of the authority expected to have issued the installer's signing certificate
+        const string ExpectedIssuer = "DigiCert";
 
         static void Main(string[] args)
         {
@@ -33,7 +35,7 @@ namespace DWC_Install_Helper
 
                 // Download the new version of the file
                 Directory.CreateDirectory(installerFolderPath);
-                if (DownloadInstaller(args.Length > 0 ? args[0] : InstallerUrl, installerFilePath))
+                if (DownloadInstaller(args.Length > 0 ? args[0] : InstallerUrl, installerFilePath) && VerifyFileSignature(installerFilePath, ExpectedIssuer))
                 {
                     RunInstaller(installerFilePath);
                 }
