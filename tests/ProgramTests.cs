@@ -11,6 +11,7 @@ namespace DWC_Install_Helper.Tests;
 // Runs the built program with mono, each test in a scratch folder of its own, against a file served on 127.0.0.1.
 public class ProgramTests
 {
+    // Name of the stand-in downloader, as it is served and downloaded
     const string Exe = "DisplayWidgetCenterDownloader.exe";
     static readonly string Root = Path.GetFullPath(AppContext.BaseDirectory + "../../../..");
     readonly string home = Directory.CreateTempSubdirectory().FullName;
@@ -91,5 +92,12 @@ public class ProgramTests
         Assert.Equal("Certificate is not valid.\n", Install(Sign(), "untrusted"));
         Assert.Equal("", Install(Sign("Other")));
         Assert.False(Installed);
+    }
+
+    [Fact]
+    public void PrintsAnyOtherFailure()
+    {
+        File.WriteAllText(home + "/DisplayWidgetCenterInstaller", "");
+        Assert.StartsWith("Error: ", Install(null));
     }
 }
