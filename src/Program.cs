@@ -96,8 +96,9 @@ namespace DWC_Install_Helper
                 }
                 return true;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Console.WriteLine($"Error downloading installer: {ex.Message}");
                 return false;
             }
         }

@@ -81,7 +81,7 @@ public class ProgramTests
     [Fact]
     public void RunsNothingWhenTheDownloadFails()
     {
-        Assert.Equal("", Install(null));
+        Assert.StartsWith("Error downloading installer: ", Install(null));
         Assert.False(Installed);
     }
 
